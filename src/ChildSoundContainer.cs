@@ -22,6 +22,8 @@ public class ChildSoundContainer : SoundContainer
 		FOOD_YELPING     = 7,
 		FOOD_WHIMPER     = 8,
 		SHAKE            = 9,
+		YELP             = 10,
+		BARK             = 11,
 	}
 	public ChildSoundType _type;
 }

@@ -322,6 +322,7 @@ public class Food : MonoBehaviour {
 		HANGING,
 		BURRIED,
 		ALIVE,
-		ALIVE_LARGE
+		ALIVE_LARGE,
+		FOREST_LARGE
 	}
 }

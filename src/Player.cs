@@ -253,6 +253,7 @@ public class Player : MonoBehaviour
 			_velocity.x = velocity.x;
 			_velocity.z = velocity.z;
 		}
+		_controller.Move(_velocity * deltaTime);
 		
 		// Graphics
 		_graphics.gameObject.SetActiveRecursively(!_hideGraphics);

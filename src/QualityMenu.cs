@@ -81,7 +81,7 @@ public class QualityMenu : MenuBase {
 
 	public static void Quality(MenuBase mb, MenuEntry me) {
 		// Only stores the preference; nothing here changes the active quality level.
-		SettingsMenu.SetPref("quality", me.Values[0]);
+		SettingsMenu.SetIntPref("quality", me.Values[0]);
 	}
 
 	public static void Return(MenuBase mb, MenuEntry me) {

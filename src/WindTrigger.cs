@@ -12,4 +12,9 @@ public class WindTrigger : MonoBehaviour
 
 		Wind._instance.ChangeSettings(_settings, _fadeTimeInSeconds);
 	}
+
+	void OnTriggerEnter(Collider c)
+	{
+		if (c.tag == "Player" && c.GetComponent<PlayerPhysics>() != null) Activate();
+	}
 }
