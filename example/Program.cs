@@ -10,19 +10,25 @@ public static class Program
 
 	public static void Main(string[] args)
 	{
-		FrameDriver.SetDataFolder(args.Length > 0 ? args[0] : "data");
+		Start(args.Length > 0 ? args[0] : "data");
+		FrameDriver.LoadScene("Menu_00");
+		string line;
+		while (!FrameDriver.HasQuit && (line = Console.ReadLine()) != null)
+			Command(line);
+		if (FrameDriver.HasQuit)
+			Console.WriteLine("game quit");
+	}
+
+	// The settings of the run and the scenes; the tests start the game the same way.
+	public static void Start(string dataFolder)
+	{
+		FrameDriver.SetDataFolder(dataFolder);
 		FrameDriver.SetScreen(1280, 720);
 		FrameDriver.SetSystemLanguage(SystemLanguage.English);
 		FrameDriver.OnPrint = line => Console.WriteLine("log: " + line);
 		FrameDriver.OnSound = clip => Console.WriteLine("sound: " + clip);
 		FrameDriver.OnSceneLoaded = scene => Console.WriteLine("scene: " + scene);
 		Scenes.Register();
-		FrameDriver.LoadScene("Menu_00");
-		string line;
-		while (!FrameDriver.HasQuit && (line = Console.ReadLine()) != null)
-			Command(line.Trim().Split(' ', StringSplitOptions.RemoveEmptyEntries));
-		if (FrameDriver.HasQuit)
-			Console.WriteLine("game quit");
 	}
 
 	static void Run(int frames)
@@ -31,8 +37,9 @@ public static class Program
 			FrameDriver.RunFrame(FRAME);
 	}
 
-	static void Command(string[] words)
+	public static void Command(string line)
 	{
+		string[] words = line.Trim().Split(' ', StringSplitOptions.RemoveEmptyEntries);
 		if (words.Length == 0)
 			return;
 		string rest = string.Join(" ", words, 1, words.Length - 1);
@@ -78,6 +85,7 @@ public static class Program
 			return;
 		case "drag":
 			Point(float.Parse(words[1]), float.Parse(words[2]));
+			Run(1);
 			FrameDriver.SetMouseButton(0, true);
 			Run(1);
 			FrameDriver.SetMouseButton(0, false);
@@ -119,8 +127,8 @@ public static class Program
 			foreach (Component c in go.GetComponents<Component>())
 			{
 				string values = "";
-				foreach (PropertyInfo p in c.GetType().GetProperties(BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly))
-					if (p.GetIndexParameters().Length == 0)
+				foreach (PropertyInfo p in c.GetType().GetProperties(BindingFlags.Public | BindingFlags.Instance))
+					if (p.GetIndexParameters().Length == 0 && p.DeclaringType.Assembly != typeof(Component).Assembly)
 						values += " " + p.Name + "=" + p.GetValue(c);
 				Console.WriteLine("  " + c.GetType().Name + values);
 			}

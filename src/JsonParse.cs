@@ -438,7 +438,7 @@ public class JSON {
 			sb.Append((float)data);
 		} else if(data.GetType() == typeof(string)) {
 			sb.Append("\"");
-			sb.Append(((string)data).Replace("\n", "\\n"));
+			sb.Append(((string)data).Replace("\\", "\\\\").Replace("\"", "\\\"").Replace("\n", "\\n"));
 			sb.Append("\"");
 		} else if(data.GetType() == typeof(bool)) {
 			sb.Append(((bool)data).ToString().ToLower());

@@ -50,16 +50,7 @@ namespace UnityEngine
 
 		public static void LoadScene(string name)
 		{
-			_pendingLoad = null;
-			foreach (GameObject go in _objects)
-			{
-				go._destroyed = true;
-				foreach (Component c in go._components)
-					c._destroyed = true;
-			}
-			_objects.Clear();
-			_coroutines.Clear();
-			_destroyLater.Clear();
+			DestroyAll();
 			Application.loadedLevelName = name;
 			_awakeQueue = new List<MonoBehaviour>();
 			try
@@ -75,6 +66,20 @@ namespace UnityEngine
 			}
 			if (OnSceneLoaded != null)
 				OnSceneLoaded(name);
+		}
+
+		static void DestroyAll()
+		{
+			_pendingLoad = null;
+			foreach (GameObject go in _objects)
+			{
+				go._destroyed = true;
+				foreach (Component c in go._components)
+					c._destroyed = true;
+			}
+			_objects.Clear();
+			_coroutines.Clear();
+			_destroyLater.Clear();
 		}
 
 		// A prefab: kept out of the scene, so that it gets no messages and is found by no query.
@@ -174,15 +179,16 @@ namespace UnityEngine
 			}
 		}
 
-		// Sends a message to the enabled behaviours of an active object.
-		internal static void Send(GameObject go, string message, object arg)
+		// Sends a message to the enabled behaviours of an active object (the per-frame messages only
+		// to those that have had Start).
+		internal static void Send(GameObject go, string message, object arg, bool started = false)
 		{
 			if (!go.activeInHierarchy)
 				return;
 			foreach (Component c in go._components.ToArray())
 			{
 				MonoBehaviour mb = c as MonoBehaviour;
-				if (mb != null && mb.enabled && !mb._destroyed && go.activeInHierarchy)
+				if (mb != null && mb.enabled && !mb._destroyed && go.activeInHierarchy && (mb._started || !started))
 					Call(mb, message, arg);
 			}
 		}
@@ -219,7 +225,7 @@ namespace UnityEngine
 		static void SendAll(string message)
 		{
 			foreach (GameObject go in _objects.ToArray())
-				Send(go, message, null);
+				Send(go, message, null, true);
 		}
 
 		// Runs a coroutine to its next yield; false once it has ended.
@@ -302,12 +308,7 @@ namespace UnityEngine
 		// Clears the engine's state between tests; the scene builders stay registered.
 		public static void Reset()
 		{
-			foreach (GameObject go in _objects)
-				go._destroyed = true;
-			_objects.Clear();
-			_destroyLater.Clear();
-			_coroutines.Clear();
-			_pendingLoad = null;
+			DestroyAll();
 			_fixedTime = 0f;
 			Draws.Clear();
 			Sounds.Clear();
