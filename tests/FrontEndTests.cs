@@ -1,5 +1,6 @@
 using System.Collections;
 using System.IO;
+using System.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -143,6 +144,96 @@ public class FrontEndTests : GameTest
 		Assert.Equal("Menu_02", Application.loadedLevelName);
 		Assert.True(Shown("neues spiel"));
 		Assert.False(Shown("new game"));
+	}
+
+	[Fact]
+	public void PauseStopsTheGamePausesTheSoundsFreesTheCursorAndEscapeResumes()
+	{
+		FrameDriver.LoadScene("01_Forest");
+		Seconds(1f);
+		AudioSource sound = AudioManager.Get.PlaySound(Scenes.Clip("rain", 30f), Vector3.zero).Source;
+		Do("press Escape", "run 70");
+		Assert.Equal(0f, Time.timeScale);
+		Assert.False(sound.isPlaying);
+		Assert.True(Screen.showCursor);
+		Assert.True(Shown("resume") && Shown("settings") && Shown("exit"));
+		Do("press Escape", "run 2");
+		Assert.Equal(1f, Time.timeScale);
+		Assert.True(sound.isPlaying);
+		Assert.False(Screen.showCursor);
+	}
+
+	[Fact]
+	public void SettingsOpenedFromThePauseMenuKeepTheGamePausedUntilResume()
+	{
+		FrameDriver.LoadScene("01_Forest");
+		Seconds(1f);
+		Do("press Escape", "run 70", "click settings", "run 70");
+		Assert.True(Shown("invert mouse"));
+		Do("click return", "run 70");
+		Assert.Equal(0f, Time.timeScale);
+		Assert.True(Shown("resume"));
+		Do("click resume", "run 2");
+		Assert.Equal(1f, Time.timeScale);
+	}
+
+	[Fact]
+	public void PauseMenuExitFadesBackToTheSplashAndOnToTheMenu()
+	{
+		SetStatic(typeof(LoadMenuLevel), "PLAYED", true);
+		Prefs.SetString("currentlevel", "02_Fire_01");
+		FrameDriver.LoadScene("01_Forest");
+		Seconds(1f);
+		Do("press Escape", "run 70", "click exit");
+		Seconds(2.1f);
+		Assert.Equal("Menu_02", Application.loadedLevelName);
+		Assert.Equal(1f, Time.timeScale);
+		Assert.False(MenuBase.Paused);
+	}
+
+	[Fact]
+	public void LeavingALevelKeepsTheLevelAndTheCubsForTheNextButAMenuFadeKeepsNothing()
+	{
+		FrameDriver.LoadScene("01_Forest");
+		Seconds(1f);
+		Find<PlayerChild>("Cub3").Kill();
+		PlayerChild first = Find<PlayerChild>("Cub1");
+		first.SetChildValues(12f, 40f);
+		SaveManager.Get.FadeToLevel("02_Fire_01");
+		Assert.Equal("02_Fire_01", Prefs.GetString("currentlevel", null));
+		Assert.Equal(2, Prefs.GetInt("cubs"));
+		Seconds(2.1f);
+		Assert.Equal("02_Fire_01", Application.loadedLevelName);
+		Do("run 2");
+		Assert.Equal(2, PlayerPhysics.Get.Children.Count);
+		Assert.Equal(12f, PlayerPhysics.Get.Children[0].Size);
+		Assert.Equal(2, FrameDriver.Objects.Count(o => o.GetComponent<PlayerChild>() != null));
+
+		SaveManager.Get.FadeToLevel("Menu_00", true);
+		Assert.Equal("02_Fire_01", Prefs.GetString("currentlevel", null));
+		SaveManager.Get.ResetSave();
+		FrameDriver.LoadScene("01_Forest");
+		Do("run 2");
+		Assert.Equal(3, PlayerPhysics.Get.Children.Count);
+	}
+
+	[Fact]
+	public void SliderSnapsToItsStepsAndStoresTheStepAndAToggleFlips()
+	{
+		MenuEntry slider = new MenuEntry("volume", new[] { Color.white }, Vector2.zero, new GUIStyle(), false, true);
+		slider.SetSlider(null, "steps", 4);
+		slider.SetSliderPos(0.6f);
+		Assert.Equal(2f, Prefs.GetFloat("steps", 0f));
+		slider.SetSliderInt();
+		slider.SetSliderPos(2f);
+		Assert.Equal(4, Prefs.GetInt("steps"));
+
+		MenuEntry toggle = new MenuEntry("flag", new[] { Color.white }, Vector2.zero, new GUIStyle(), false, true);
+		toggle.SetToggle(null, "flag");
+		toggle.Activate(null);
+		Assert.Equal(1, Prefs.GetInt("flag"));
+		toggle.Activate(null);
+		Assert.Equal(0, Prefs.GetInt("flag"));
 	}
 
 	[Fact]
