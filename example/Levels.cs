@@ -5,7 +5,7 @@ using UnityEngine;
 public static partial class Scenes
 {
 	// North: the bird's ACTIVATE zone, then cover, with the DEACTIVATE zone west of the cover; south a push
-	// zone (pushes south); east the log-crash exit.
+	// zone (pushes back north); east the log-crash exit.
 	static void Fire()
 	{
 		Level(Vector3.zero);
@@ -13,8 +13,8 @@ public static partial class Scenes
 		Transform route = Route("BirdRoute", new Vector3(0f, 1f, 25f), 15f);
 		MakeBird(route.position, route);
 		BirdZone("BirdActivate", new Vector3(0f, 1f, 7f), new Vector3(10f, 2f, 4f), BirdTrigger.TriggerType.ACTIVATE)._activateSpline = route;
-		Cover("Cover", new Vector3(0f, 1f, 10f), new Vector3(10f, 2f, 6f));
-		BirdZone("BirdDeactivate", new Vector3(-8f, 1f, 10f), new Vector3(4f, 2f, 10f), BirdTrigger.TriggerType.DEACTIVATE);
+		Cover("Cover", new Vector3(0f, 1f, 13f), new Vector3(16f, 2f, 14f));
+		BirdZone("BirdDeactivate", new Vector3(-10f, 1f, 13f), new Vector3(4f, 2f, 14f), BirdTrigger.TriggerType.DEACTIVATE);
 
 		LevelTrigger exit = Exit("LogCrashExit", new Vector3(12f, 1f, 0f), "03_Water");
 		exit._type = LevelTrigger.Type.LOG_CRASH;
@@ -30,30 +30,27 @@ public static partial class Scenes
 			Mark("LogCub3", new Vector3(11f, 0f, 2f), log.position) };
 	}
 
-	// The river runs west to east at z = 20 (its waves sweep z 5..35); the wave trigger south, the exit west.
+	// The river runs west to east at z = 21 (its waves sweep z 6..36); the wave trigger south, the exit west.
 	static void Water()
 	{
 		Level(Vector3.zero);
-		Transform river = Obj("River", new Vector3(0f, 0f, 20f)).transform;
+		Transform river = Obj("River", new Vector3(0f, 0f, 21f)).transform;
 		Transform spline = Obj("RiverSpline", river.position, river).transform;
 		spline.gameObject.AddComponent<WaveSplineDebug>();
 		for (int i = 0; i < 4; i++)
-			Obj("P" + i, new Vector3(-50f + 100f * i / 3f, 0f, 20f), spline);
+			Obj("P" + i, new Vector3(-50f + 100f * i / 3f, 0f, 21f), spline);
 		RiverWave wave = Obj("Wave", river.position, river).AddComponent<RiverWave>();
 		wave._splineHolder = spline;
 		wave._hitBox = Obj("WaveHitBox", river.position, wave.transform).transform;
 		wave._waves = new[] { Obj("WaveCrest1", river.position, river).transform, Obj("WaveCrest2", river.position, river).transform };
 		wave._sound = Clip("wave_loop", 4f);
 		wave._kill = Clip("wave_kill");
-		Zone("WaveTrigger", new Vector3(0f, 1f, -8f), new Vector3(8f, 2f, 3f)).AddComponent<WaveTrigger>()._wavesParent = river;
+		Zone("WaveTrigger", new Vector3(0f, 1f, -5f), new Vector3(30f, 2f, 3f)).AddComponent<WaveTrigger>()._wavesParent = river;
 
+		// The surface takes its noise map through the material (shader level 30).
 		GameObject water = Obj("Water", river.position, river);
-		Material material = new Material();
-		material.SetFloat("_Scale", 0.1f);
-		material.SetFloat("_Strength", 0.5f);
-		water.AddComponent<Renderer>().sharedMaterial = material;
-		water.AddComponent<MeshFilter>().sharedMesh = new Mesh { vertices = new[] { new Vector3(-50f, 0f, -5f), new Vector3(50f, 0f, -5f), new Vector3(-50f, 0f, 5f), new Vector3(50f, 0f, 5f) } };
-		water.AddComponent<WaterGeneration>()._altMaterial = new Material();
+		water.AddComponent<Renderer>().sharedMaterial = new Material();
+		water.AddComponent<WaterGeneration>();
 
 		Exit("Exit", new Vector3(-12f, 1f, 0f), "04_Night");
 	}
@@ -66,7 +63,7 @@ public static partial class Scenes
 		GameObject light = Obj("PlayerLight", mother.transform.position + Vector3.up);
 		light.AddComponent<Light>().range = 5f;
 		light.AddComponent<PlayerLight>()._player = mother;
-		Exit("Exit", new Vector3(12f, 1f, 0f), "05_Forest");
+		Exit("Exit", new Vector3(8f, 1f, 0f), "05_Forest");
 	}
 
 	// The bird hunts the mother from the HUNT_PLAYER zone north; then the credits scene and the ending
@@ -78,17 +75,17 @@ public static partial class Scenes
 		Bird bird = MakeBird(route.position, route);
 		bird._endDiveTowards = Obj("BirdDiveFrom", new Vector3(0f, 0f, 40f)).transform;
 		bird._endingSpline = Route("BirdEndingRoute", new Vector3(0f, 20f, 40f), 30f);
-		bird._kidPositions = new[] { Mark("KidMark1", new Vector3(-3f, 0f, -6f), Vector3.zero), Mark("KidMark2", new Vector3(0f, 0f, -7f), Vector3.zero),
-			Mark("KidMark3", new Vector3(3f, 0f, -6f), Vector3.zero) };
+		bird._kidPositions = new[] { Mark("KidMark1", new Vector3(-3f, 0f, -6f)), Mark("KidMark2", new Vector3(0f, 0f, -7f)),
+			Mark("KidMark3", new Vector3(3f, 0f, -6f)) };
 		BirdZone("BirdHunt", new Vector3(0f, 1f, 7f), new Vector3(10f, 2f, 4f), BirdTrigger.TriggerType.HUNT_PLAYER);
 
 		CameraScene credits = new CameraScene();
 		credits._point1 = Mark("CreditsCam1", new Vector3(-10f, 4f, -10f), Vector3.zero);
 		credits._point2 = Mark("CreditsCam2", new Vector3(10f, 4f, -10f), Vector3.zero);
-		credits._cubStarts = new[] { Mark("CubStart1", new Vector3(-4f, 0f, -3f), Vector3.zero), Mark("CubStart2", new Vector3(-4f, 0f, -1f), Vector3.zero),
-			Mark("CubStart3", new Vector3(-4f, 0f, 1f), Vector3.zero) };
-		credits._cubEnds = new[] { Mark("CubEnd1", new Vector3(4f, 0f, -3f), Vector3.zero), Mark("CubEnd2", new Vector3(4f, 0f, -1f), Vector3.zero),
-			Mark("CubEnd3", new Vector3(4f, 0f, 1f), Vector3.zero) };
+		credits._cubStarts = new[] { Mark("CubStart1", new Vector3(-4f, 0f, -3f)), Mark("CubStart2", new Vector3(-4f, 0f, -1f)),
+			Mark("CubStart3", new Vector3(-4f, 0f, 1f)) };
+		credits._cubEnds = new[] { Mark("CubEnd1", new Vector3(4f, 0f, -3f)), Mark("CubEnd2", new Vector3(4f, 0f, -1f)),
+			Mark("CubEnd3", new Vector3(4f, 0f, 1f)) };
 		credits._font = new Font();
 		credits._time = 6f;
 		credits._containers = new[] { new CreditsContainer { _bg = Tex("credits_bg", 64, 64), _words = "A Placeholder Game Team", _wordColors = Colors(4) } };
@@ -134,12 +131,16 @@ public static partial class Scenes
 		return t;
 	}
 
-	// A marker transform looking at a point (or unturned when the point is its own position or zero).
+	// A marker transform, optionally looking at a point.
+	static Transform Mark(string name, Vector3 position)
+	{
+		return Obj(name, position).transform;
+	}
+
 	static Transform Mark(string name, Vector3 position, Vector3 lookAt)
 	{
-		Transform t = Obj(name, position).transform;
-		if (lookAt != Vector3.zero && lookAt != position)
-			t.LookAt(lookAt);
+		Transform t = Mark(name, position);
+		t.LookAt(lookAt);
 		return t;
 	}
 
@@ -164,10 +165,7 @@ public static partial class Scenes
 		Bird bird = go.AddComponent<Bird>();
 		bird._active = false;
 		bird._startSpline = route;
-		// The dust under a dive: one looping system the bird keeps and moves.
-		GameObject dust = Obj("bird_dust", Vector3.zero);
-		dust.AddComponent<ParticleSystem>();
-		bird._groundParticlePrefab = FrameDriver.MakePrefab(dust).transform;
+		bird._groundParticlePrefab = Effect("bird_dust");
 		Obj("BirdShadow", position + Vector3.up * 20f, go.transform).AddComponent<Projector>().farClipPlane = 40f;
 		Obj("Feathers", position, go.transform).AddComponent<ParticleSystem>();
 		GameObject graphics = Obj("_graphics", position, go.transform);
@@ -179,7 +177,6 @@ public static partial class Scenes
 		bird._flyingSound = Clip("bird_flying", 4f);
 		bird._diveSound = Clip("bird_dive");
 		bird._catchSound = Clip("bird_catch");
-		bird._hitSound = Clip("bird_hit");
 		bird._endingSound = Clip("bird_ending");
 		bird._missSound = Clip("bird_miss");
 		bird._deathAmbianceSound = Clip("bird_death_ambiance");
