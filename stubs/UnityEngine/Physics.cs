@@ -230,26 +230,40 @@ namespace UnityEngine
 			return spheres;
 		}
 
+		// The gap it keeps to what it touches (the engine's skin width), so that a cast of its own
+		// radius from its centre finds the ground under it.
+		const float SKIN = 0.08f;
+
+		// Swept as the engine does: in steps of at most half the radius, each pushed out of what it
+		// touches, so that a fast move cannot pass through a thin collider.
 		public void Move(Vector3 motion)
 		{
-			transform.position += motion;
-			Shape[] mine = Shapes();
+			float step = radius * MaxScale() * 0.5f;
+			int count = step > 0f ? Math.Max(1, (int)Math.Ceiling(motion.magnitude / step)) : 1;
 			List<ControllerColliderHit> hits = new List<ControllerColliderHit>();
-			foreach (Collider other in Physics.Live())
-				if (Physics.Blocks(this, other, true))
-					foreach (Shape s in other.Shapes())
-						for (int i = 0; i < mine.Length; i++)
-						{
-							Vector3 n;
-							float depth = mine[i].Contact(s, out n);
-							if (depth <= 0f)
-								continue;
-							transform.position += n * depth;
-							for (int j = 0; j < mine.Length; j++)
-								mine[j].c += n * depth;
-							if (!hits.Exists(h => h.collider == other))
-								hits.Add(new ControllerColliderHit { collider = other, normal = n });
-						}
+			for (int k = 0; k < count; k++)
+			{
+				transform.position += motion / count;
+				Shape[] mine = Shapes();
+				foreach (Collider other in Physics.Live())
+					if (Physics.Blocks(this, other, true))
+						foreach (Shape s in other.Shapes())
+							for (int i = 0; i < mine.Length; i++)
+							{
+								Vector3 n;
+								float depth = mine[i].Contact(s, out n) + SKIN;
+								if (depth <= 0f)
+									continue;
+								// Ground it may walk on (no steeper than slopeLimit) holds it up: it is lifted out
+								// rather than pushed down the slope.
+								Vector3 push = n.y >= Mathf.Cos(slopeLimit * Mathf.Deg2Rad) ? Vector3.up * (depth / n.y) : n * depth;
+								transform.position += push;
+								for (int j = 0; j < mine.Length; j++)
+									mine[j].c += push;
+								if (!hits.Exists(h => h.collider == other))
+									hits.Add(new ControllerColliderHit { collider = other, normal = n });
+							}
+			}
 			foreach (ControllerColliderHit hit in hits)
 				FrameDriver.Send(gameObject, "OnControllerColliderHit", hit);
 		}
@@ -407,9 +421,10 @@ namespace UnityEngine
 			return hits.ToArray();
 		}
 
+		// With no mask the engine tests all layers (the casts skip Ignore Raycast).
 		public static Collider[] OverlapSphere(Vector3 position, float radius)
 		{
-			return OverlapSphere(position, radius, DefaultMask);
+			return OverlapSphere(position, radius, -1);
 		}
 
 		public static Collider[] OverlapSphere(Vector3 position, float radius, int layerMask)
