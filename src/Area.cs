@@ -59,9 +59,9 @@ public class Area : MonoBehaviour
 		if (Mathf.Abs(pOff.x) < extents.x && Mathf.Abs(pOff.y) < extents.y && Mathf.Abs(pOff.z) < extents.z)
 		{
 			// ray cast
-			var pRayE = center - extents; // ray end
-			// The ray runs from the box corner to the point in XZ; an odd number of edge crossings
-			// means inside.
+			var pRayE = center - extents - Vector3.right; // ray end
+			// The ray runs from beside the box corner to the point in XZ; an odd number of edge
+			// crossings means inside.
 			pRayE.y = p.y;
 			var nrIntersect = 0;
 			for (var i = 0; i < _points.Length; i++)
@@ -147,8 +147,8 @@ public class Line2D
 		var df2 = ComputeDirection(ax0, ay0, ax1, ay1, bx0, by0);
 		var df3 = ComputeDirection(ax0, ay0, ax1, ay1, bx1, by1);
 
-		return ((df0 <= 0 && df1 >= 0) || (df0 >= 0 && df1 <= 0))
-		       && ((df2 <= 0 && df3 >= 0) || (df2 >= 0 && df3 <= 0))
+		return ((df0 < 0 && df1 > 0) || (df0 > 0 && df1 < 0))
+		       && ((df2 < 0 && df3 > 0) || (df2 > 0 && df3 < 0))
 		       || (df0 == 0 && IsOnSegment(bx0, by0, bx1, by1, ax0, ay0))
 		       || (df1 == 0 && IsOnSegment(bx0, by0, bx1, by1, ax1, ay1))
 		       || (df2 == 0 && IsOnSegment(ax0, ay0, ax1, ay1, bx0, by0))
