@@ -66,6 +66,7 @@ public static class Program
 			}
 			return;
 		case "click":
+		case "drag": // the same steps at a point: a slider moves while the button is held
 			if (words.Length == 3 && float.TryParse(words[1], out x) && float.TryParse(words[2], out y))
 				Point(x, y);
 			else
@@ -78,13 +79,6 @@ public static class Program
 				}
 				Point(draw.Rect.x + draw.Rect.width / 2, draw.Rect.y + draw.Rect.height / 2);
 			}
-			Run(1);
-			FrameDriver.SetMouseButton(0, true);
-			Run(1);
-			FrameDriver.SetMouseButton(0, false);
-			return;
-		case "drag":
-			Point(float.Parse(words[1]), float.Parse(words[2]));
 			Run(1);
 			FrameDriver.SetMouseButton(0, true);
 			Run(1);

@@ -337,7 +337,7 @@ namespace UnityEngine
 
 		public static GameObject[] FindGameObjectsWithTag(string tag)
 		{
-			return FrameDriver._objects.FindAll(o => o.tag == tag && o.activeInHierarchy && !o._prefab).ToArray();
+			return FrameDriver._objects.FindAll(o => o.tag == tag && o.activeInHierarchy).ToArray();
 		}
 
 		internal bool _prefab;
