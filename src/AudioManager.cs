@@ -140,6 +140,7 @@ public class AudioManager : MonoBehaviour
     /// </summary>
     public void StopMusic()
     {
+        ClearOldMusic();
         _oldTracks = _currentTracks;
         _currentTracks = new Track[0];
     }

@@ -29,8 +29,8 @@ public class BaseCamera : MonoBehaviour
 
 	void FixedUpdate()
 	{
-		// Caps the step at one thirtieth of a second so a long frame does not make Logic jump.
-		float dt = Mathf.Min(Time.smoothDeltaTime, 0.033333335f);
+		// Logic gets the fixed step (deltaTime inside FixedUpdate), capped at one thirtieth of a second.
+		float dt = Mathf.Min(Time.deltaTime, 0.033333335f);
 	
 		Logic(dt);
 	}

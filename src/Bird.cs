@@ -311,7 +311,7 @@ public class Bird : MonoBehaviour {
 				if(!_doesReturn) {
 					if(_turnOffMusic) {
 						AudioManager.Get.StopMusic();
-					} else {
+					} else if(_musicLoop) {
 						_musicLoop.FadeOut(1);
 						_musicLoop = null;
 					}
@@ -337,6 +337,7 @@ public class Bird : MonoBehaviour {
 
 			PlayerPhysics c = PlayerPhysics.Get;
 			c.transform.localPosition = new Vector3(-0.01f, -0.12f, 0.05f);
+			SetSpline(_endingSpline);
 			// The pinned player faces back along the ending spline, from its last point toward its
 			// first.
 			c.SetDirection(-Vector3.Normalize(_spline._points[_spline._points.Count-1] - _spline._points[0]));
@@ -345,7 +346,6 @@ public class Bird : MonoBehaviour {
 			SetGraphicsActive(true);
 			_currentScale = _birdScale;
 			_currentSplinePos = 0;
-			SetSpline(_endingSpline);
 			UpdateSplinePosition();
 			_animation.Play("fall_loop");
 		}

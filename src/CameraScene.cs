@@ -170,7 +170,7 @@ public class CameraScene
         }
 
         // The check on _endGame repeats the early return above.
-        if (_cubEnds == null || _cubEnds.Length < children.Length || _endGame) return;
+        if (_cubEnds == null || _cubEnds.Length < children.Length || _cubStarts == null || _cubStarts.Length < children.Length || _endGame) return;
 
         for (int i = 0; i < children.Length; ++i)
         {

@@ -62,15 +62,15 @@ public class CatmullRomSpline
             GetControlPoints( i, out p0, out p1, out p2, out p3 );
 
             // More appropriate step size based on control point distances
-            int steps = (int)Mathf.Ceil( ( ( p1 - p2 ).magnitude * 1.5f ) / stepSize );
+            int steps = (int)Mathf.Max( 2, Mathf.Ceil( ( ( p1 - p2 ).magnitude * 1.5f ) / stepSize ) );
 
             float d = 0;
             Vector3 prevPoint = Vector3.zero;
             Vector3 point = Vector3.zero;
             for ( int j = 0; j < steps; j++ )
             {
-                // Dividing by steps - 1 makes the last sample land exactly on t = 1. If steps is
-                // 1, this is 0/0 and gives NaN.
+                // Dividing by steps - 1 makes the last sample land exactly on t = 1; at least two
+                // steps keep it from being 0/0.
                 point = GetPoint( p0, p1, p2, p3, ( float )j / ( steps - 1 ) );
                 if ( j > 0 )
                 {

@@ -296,7 +296,7 @@ public class Frog : MonoBehaviour {
 			if (_waitTimer <= TAKEOFF * _graphics.animation["jump"].length) {
 				_graphics.animation.CrossFade("jump");
 				// Scrubs the jump clip toward the takeoff pose as the wait runs out.
-				_graphics.animation["jump"].normalizedTime = TAKEOFF * _graphics.animation["jump"].length - _waitTimer;
+				_graphics.animation["jump"].time = TAKEOFF * _graphics.animation["jump"].length - _waitTimer;
 			}
 			else if (_graphics.animation.IsPlaying ("jump")) {
 				// After landing, the clip plays forward by real time until its end and then fades

@@ -1,6 +1,7 @@
 using UnityEngine;
 using System;
 using System.Text;
+using System.Globalization;
 using System.Collections;
 using System.Collections.Generic;
 using System.Reflection;
@@ -119,6 +120,7 @@ public class JSON {
 			if(r is Hashtable) {
 				obj = (Hashtable)r;
 			} else {
+				if(s < key_list.Length-1) r = null;
 				break;
 			}
 		}
@@ -127,7 +129,7 @@ public class JSON {
 	}
 
 	public static T Find<T>(Hashtable obj, string path) {
-		return (T)Find(obj, path, typeof(T));
+		return (T)(Find(obj, path, typeof(T)) ?? default(T));
 	}
 
 	public static object Find(Hashtable obj, string path, System.Type type) {
@@ -142,11 +144,12 @@ public class JSON {
 			if(r is Hashtable) {
 				obj = (Hashtable)r;
 			} else {
+				if(s < key_list.Length-1) r = null;
 				break;
 			}
 		}
 
-		if(r.GetType() == type) {
+		if(r == null || r.GetType() == type) {
 			return(r);
 		} else if(r.GetType() == typeof(double)) {
 			if(type == typeof(float))	{
@@ -218,7 +221,7 @@ public class JSON {
 	
 	public static void DecodeObject(byte[] data, object obj) {
 		Hashtable hs = Decode(data);
-		DecodeObjectInternal(hs, obj);
+		if(hs != null) DecodeObjectInternal(hs, obj);
 	}
 	
 	public static void DecodeObjectInternal(Hashtable ht, object obj) {
@@ -431,11 +434,11 @@ public class JSON {
 		if (data == null) {
 			sb.Append("null");
 		} else if (data.GetType() == typeof(double)) {
-			sb.Append((double)data);
+			sb.Append(((double)data).ToString(CultureInfo.InvariantCulture));
 		} else if (data.GetType() == typeof(int)) {
 			sb.Append((int)data);
 		} else if (data.GetType() == typeof(float)) {
-			sb.Append((float)data);
+			sb.Append(((float)data).ToString(CultureInfo.InvariantCulture));
 		} else if(data.GetType() == typeof(string)) {
 			sb.Append("\"");
 			sb.Append(((string)data).Replace("\\", "\\\\").Replace("\"", "\\\"").Replace("\n", "\\n"));
@@ -590,7 +593,7 @@ public class JSON {
 		index = len;
 		string buf = new UTF8Encoding().GetString(tmp);
 		double num = 0;
-		if(double.TryParse(buf, out num) == false) {
+		if(double.TryParse(buf, NumberStyles.Float, CultureInfo.InvariantCulture, out num) == false) {
 			throw new ParseErrorExeption(data, index);
 		}
 		return num;

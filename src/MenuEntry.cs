@@ -92,7 +92,7 @@ public class MenuEntry
 
 			for(int i = 0; i < _words.Length; i++)
 			{
-				_words[i] = GetNextLetter(text, i);
+				_words[i] = GetNextLetter(text.Replace(" ", string.Empty), i);
 			}
 
 			_positions = new Rect[_words.Length];

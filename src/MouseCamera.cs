@@ -121,7 +121,7 @@ public class MouseCamera : BaseCamera
             {
                 // An end-game scene sets _ending inside the coroutine's first step, so the queue
                 // never moves past it.
-                if (_currentScenes[_currentScene]._endGame) StartCoroutine(Ending());
+                if (_currentScenes[_currentScene]._endGame && !_ending) StartCoroutine(Ending());
                 if (!_ending)
                 {
                     ++_currentScene;
@@ -230,6 +230,7 @@ public class MouseCamera : BaseCamera
     private System.Collections.IEnumerator ExitDuringCredits()
     {
         float timer = 0.0f;
+        _ending = true;
         while (timer < 2.0f)
         {
             timer += Time.deltaTime;

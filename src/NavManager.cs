@@ -237,8 +237,8 @@ public class NavManager : MonoBehaviour
 
 	/// <summary>
 	/// Breadth-first search over ConnectedNodes. Each path is extended in place with its first new
-	/// neighbour and copied for the others. The loop has no exit other than reaching the goal, so
-	/// an unreachable goal never returns.
+	/// neighbour and copied for the others. Once no path reaches depth i the search ends, so an
+	/// unreachable goal gives null.
 	/// </summary>
 	public List<NavNode> GetPath(NavNode start, NavNode goal)
 	{
@@ -262,7 +262,7 @@ public class NavManager : MonoBehaviour
 				return newPath;
 			}
 		}
-		for (int i = 1; true; i++)
+		for (int i = 1; paths.Exists(p => i < p.Count); i++)
 		{
 			// points is captured before the loop so paths added in this pass are only extended on
 			// the next depth.
@@ -310,6 +310,7 @@ public class NavManager : MonoBehaviour
 				}
 			}
 		}
+		return null;
 	}
 	
 	/// <summary>

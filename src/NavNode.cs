@@ -43,7 +43,7 @@ public class NavNode : MonoBehaviour
 		
 		for (int i = 0; i < _connectedNodes.Count; i++)
 		{
-			Gizmos.DrawLine(transform.position, _connectedNodes[i].transform.position);
+			if (_connectedNodes[i]) Gizmos.DrawLine(transform.position, _connectedNodes[i].transform.position);
 		}
 	}
 	

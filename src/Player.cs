@@ -71,6 +71,7 @@ public class Player : MonoBehaviour
 	
 	public void OnGUI()
 	{
+		if (!_debugRender) return;
 		string str = string.Empty;
 		str = str + _velocity.x + "\n" + _velocity.y + "\n" + _velocity.z;
 		str = str + "\n\n" + _groundNormal.x + "\n" + _groundNormal.y + "\n" + _groundNormal.z;

@@ -147,9 +147,9 @@ public class Wind : MonoBehaviour
 
 	Vector3 GetDirection(float t)
 	{
-		Quaternion rot = transform.rotation;
-		// The direction sways around the base rotation by up to the vertical and horizontal
-		// strength in degrees.
+		// _direction already holds this object's (or a trigger's) rotation, so it sways alone, by up
+		// to the vertical and horizontal strength in degrees.
+		Quaternion rot = Quaternion.identity;
 		float v = Mathf.Sin(t * Mathf.PI * 2 * _settings._directionVerticalSpeed) * _settings._directionVerticalStrength;
 		float h = Mathf.Cos(t * Mathf.PI * 2 * _settings._directionHorizontalSpeed) * _settings._directionHorizontalStrength;
 		rot *= Quaternion.Euler(v, h, 0);

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading.Tasks;
 using UnityEngine;
 using Xunit;
 
@@ -491,6 +492,13 @@ public class FamilyTests : GameTest
 		Assert.Same(north, path[2]);
 		Assert.Contains(path[1], south.ConnectedNodes);
 		Assert.Contains(north, path[1].ConnectedNodes);
+		// A goal that no link reaches gives no path once every path has run out of new nodes.
+		NavNode a = new GameObject("A").AddComponent<NavNode>(), b = new GameObject("B").AddComponent<NavNode>(), lone = new GameObject("Lone").AddComponent<NavNode>();
+		a.AddNeighbour(b);
+		b.AddNeighbour(a);
+		Task<List<NavNode>> search = Task.Run(() => nav.GetPath(a, lone));
+		Assert.True(search.Wait(5000));
+		Assert.Null(search.Result);
 
 		// From just north of the rock the path starts at the nearest node in sight, not the nearer hidden one.
 		List<NavNode> back = nav.GetNextPath(new Vector3(0f, 1f, 14.8f), south);

@@ -1,4 +1,5 @@
 using System.Collections;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using UnityEngine;
@@ -291,6 +292,25 @@ public class FrontEndTests : GameTest
 		Assert.Equal(2.5, back["n"]);
 		Assert.Equal(new ArrayList { true, false, null, "x" }, (ArrayList)back["list"]);
 		Assert.Equal(-4.0, JSON.Find(back, "o/deep"));
+		// A missing key or a null value is found as null, or as the type's default.
+		Assert.Null(JSON.Find(back, "o/none", typeof(string)));
+		Assert.Equal(0, JSON.Find<int>(back, "none"));
+
+		// Numbers are written and read with a point whatever the culture's decimal separator.
+		CultureInfo culture = CultureInfo.CurrentCulture;
+		CultureInfo comma = (CultureInfo)culture.Clone();
+		comma.NumberFormat.NumberDecimalSeparator = ",";
+		comma.NumberFormat.NumberGroupSeparator = ".";
+		CultureInfo.CurrentCulture = comma;
+		try
+		{
+			Assert.Contains("2.5", JSON.Encode(h));
+			Assert.Equal(0.25, JSON.Decode("{ a : 0.25 }")["a"]);
+		}
+		finally
+		{
+			CultureInfo.CurrentCulture = culture;
+		}
 	}
 
 	[Fact]

@@ -62,10 +62,22 @@ public class LevelTests : GameTest
 	}
 
 	[Fact]
+	public void ABirdThatDoesNotReturnLeavesForGoodAfterItsFirstKillWithNoMusicOfItsOwn()
+	{
+		Do("load 02_Fire_01", "run 1");
+		Bird.Get._doesReturn = Bird.Get._turnOffMusic = false;
+		Do("run 29", "hold W", "run 170", "release W");
+		Assert.True(RunUntil(() => Find<PlayerChild>("Cub3") == null, 800));
+		Assert.False(Bird.Get.enabled);
+	}
+
+	[Fact]
 	public void HuntedMotherIsKnockedOnTheSecondAndFourthPassesAndPinnedOnTheFifthThenTheCreditsSceneRunsAndEscapeLeaves()
 	{
-		// Dives miss on the first and third passes (WillHitPlayer).
-		Do("load 05_Forest", "run 30", "hold W", "run 120", "release W");
+		// Dives miss on the first and third passes (WillHitPlayer). The ending route is turned from the hunting one.
+		Do("load 05_Forest");
+		Find<Transform>("BirdEndingRoute").Rotate(new Vector3(0f, 90f, 0f));
+		Do("run 30", "hold W", "run 120", "release W");
 		Animation mother = PlayerPhysics.Get.transform.Find("_graphics/_animation").animation;
 		List<int> knocks = new List<int>();
 		bool down = false;
@@ -88,15 +100,19 @@ public class LevelTests : GameTest
 		for (int i = 1; i <= 3; i++)
 			Assert.True(Flat(At("Cub" + i), At("CubStart" + i)) < 0.1f);
 
-		// When they have passed, the camera moves from the scene's first point to its second and the cubs
-		// run to their ends.
+		// When they have passed, the camera moves from the scene's first point to its second over the scene's
+		// 6 s of fixed steps, and the cubs run to their ends.
 		Assert.True(RunUntil(() => !Shown("Placeholder"), 400));
 		Transform cam = PlayerPhysics.Get.Cam.transform;
 		Assert.True(Vector3.Distance(cam.position, At("CreditsCam1")) < 0.01f);
 		Do("run 120");
-		Assert.InRange(cam.position.x, -8f, -2f);
+		Assert.InRange(cam.position.x, -3.6f, -3.1f);
 		for (int i = 1; i <= 3; i++)
 			Assert.True(Flat(At("Cub" + i), At("CubEnd" + i)) < 7f);
+
+		// The ending scene: the bird flies off with the mother facing back along its ending route.
+		Assert.True(RunUntil(() => Bird.Get.enabled, 300));
+		Assert.True(Vector3.Distance(new Vector3(1f, 0f, -1f).normalized, PlayerPhysics.Get.GetDirection()) < 0.01f);
 
 		// The camera reads Escape in its fixed step: the press falls on a frame that has one.
 		Do("press Escape", "run 125");

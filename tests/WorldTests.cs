@@ -262,8 +262,15 @@ public class WorldTests : GameTest
 		Track next = new Track { _clip = Scenes.Clip("layer_next", 60f), _fadeOut = 1f };
 		manager.PlayMusic(new[] { next });
 		manager.StopMusic();
-		manager.PlayMusic(new[] { new Track { _clip = Scenes.Clip("layer_last", 60f) } });
+		Track last = new Track { _clip = Scenes.Clip("layer_last", 60f), _fadeOut = 1f };
+		manager.PlayMusic(new[] { last });
 		Assert.False(next._ao.Source.isPlaying);
+
+		// So does stopping again: the track still fading is stopped and gone, not left playing.
+		manager.StopMusic();
+		manager.StopMusic();
+		Do("run 1");
+		Assert.True(last._ao == null);
 	}
 
 	[Fact]
@@ -291,6 +298,12 @@ public class WorldTests : GameTest
 		Assert.Equal(4f, wind._settings._masterStrength);
 		Assert.Equal(2f, wind._settings._masterSpeed);
 		Assert.True(Vector3.Distance(Vector3.right, wind._settings._direction) < 0.01f);
+		Do("run 30");
+		Assert.InRange(tip.position.x - rest.x, 0.01f, 0.1f);
+		Assert.Equal(rest.z, tip.position.z, 2);
+
+		// That direction is in the world already: turning the wind's own object does not turn it again.
+		wind.transform.Rotate(new Vector3(0f, 90f, 0f));
 		Do("run 30");
 		Assert.InRange(tip.position.x - rest.x, 0.01f, 0.1f);
 		Assert.Equal(rest.z, tip.position.z, 2);

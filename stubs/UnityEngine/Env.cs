@@ -9,7 +9,7 @@ namespace UnityEngine
 	{
 		public static float time { get; internal set; }
 		public static float deltaTime { get; internal set; }
-		public static float smoothDeltaTime { get { return deltaTime; } }
+		public static float smoothDeltaTime { get; internal set; }	// the frame's delta, unsmoothed, also inside FixedUpdate
 		public static float fixedDeltaTime = 0.02f;
 		public static float realtimeSinceStartup { get; internal set; }
 		public static float timeScale = 1f;

@@ -255,7 +255,7 @@ namespace UnityEngine
 		{
 			_frameCount++;
 			Time.realtimeSinceStartup += dt;
-			Time.deltaTime = dt * Time.timeScale;
+			Time.deltaTime = Time.smoothDeltaTime = dt * Time.timeScale;
 			foreach (MonoBehaviour mb in All<MonoBehaviour>())
 			{
 				Awaken(mb);
@@ -316,7 +316,7 @@ namespace UnityEngine
 			HasQuit = false;
 			Time.time = 0f;
 			Time.realtimeSinceStartup = 0f;
-			Time.deltaTime = 0f;
+			Time.deltaTime = Time.smoothDeltaTime = 0f;
 			Time.timeScale = 1f;
 			Input._keys.Clear();
 			Input._lastKeys.Clear();
